@@ -1,6 +1,8 @@
 using BepInEx;
 using BepInEx.Configuration;
 using HarmonyLib;
+using R2API.Networking;
+using R2API.Networking.Interfaces;
 using RoR2;
 using RoR2.ContentManagement;
 using System;
@@ -49,6 +51,7 @@ namespace ChallengingUnlocks
         internal static void RaiseSeedRevive(CharacterMaster m) { Action<CharacterMaster> e = OnSeedRevive; if (e != null) e(m); }
         internal static event Action OnVoidRunComplete;
         internal static void RaiseVoidRunComplete() { Action e = OnVoidRunComplete; if (e != null) e(); }
+        internal static void RaiseWakePerfect() { foreach (NetworkUser u in NetworkUser.readOnlyInstancesList) if (Util2.PlaysAs(u, "VoidSurvivorBody")) new GrantMessage(u.netId, Ids.MechaFiend).Send(NetworkDestination.Clients); }
 
         /// <summary>
         /// The id must match the first argument of the RegisterAchievement attribute, and
@@ -134,6 +137,7 @@ namespace ChallengingUnlocks
 
             VoidRunTracker.Init();
             Noir.Init();
+            NetworkingAPI.RegisterMessageType<GrantMessage>();
 
             // Every Define call above has to finish before this point, because the provider copies
             // Unlockables once, when it loads content.
