@@ -133,6 +133,7 @@ namespace ChallengingUnlocks
             DefineJudgement("EvrotorJudgementBandit", "Bandit", "Bandit2Body", "ORBITAL_SKIN_INFAMY_NAME");
             DefineJudgement("EvrotorJudgementArtificer", "Artificer", "MageBody", "ORBITAL_SKIN_AMBER_NAME");
             DefineJudgement("EvrotorJudgementDrifter", "Drifter", "DrifterBody", "ORBITAL_SKIN_VAGABOND_NAME");
+            ParentOrder.Init();
 
 
             VoidRunTracker.Init();

@@ -223,6 +223,13 @@ namespace RoR2.Achievements
         public void Grant() => owner.GrantAchievement(achievementDef);
     }
 
+    // Two of the game's own achievements: one that the plugin names as a prerequisite, and the
+    // unlock of a survivor.
+    [RegisterAchievement("UnlockFalseSon", "Characters.FalseSon", null, 10, null)]
+    public class UnlockFalseSonAchievement : BaseAchievement { }
+    [RegisterAchievement("UnlockMercenary", "Characters.Mercenary", null, 10, null)]
+    public class UnlockMercenaryAchievement : BaseAchievement { }
+
     /// <summary>An achievement kind whose progress the game decides itself.</summary>
     public abstract class BasePerSurvivorDecompileAchievement : BaseAchievement { }
 

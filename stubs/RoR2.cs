@@ -362,5 +362,22 @@ namespace RoR2.UI
         public void Show(InspectInfo inspectInfo) { }
     }
 
-    public class AchievementListPanelController : MonoBehaviour { }
+    public class AchievementListPanelController : MonoBehaviour
+    {
+        public static readonly List<string> sortedAchievementIdentifiers = new List<string>();
+
+        /// <summary>Orders the achievement list: each parent comes before its children.</summary>
+        private static void BuildAchievementListOrder()
+        {
+            sortedAchievementIdentifiers.Clear();
+            foreach (AchievementDef def in AchievementManager.achievementDefs)
+                if (AchievementManager.GetAchievementDef(def.prerequisiteAchievementIdentifier) == null) AddWithChildren(def);
+        }
+
+        private static void AddWithChildren(AchievementDef def)
+        {
+            sortedAchievementIdentifiers.Add(def.identifier);
+            foreach (string child in def.childAchievementIdentifiers) AddWithChildren(AchievementManager.GetAchievementDef(child));
+        }
+    }
 }
