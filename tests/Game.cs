@@ -1,5 +1,6 @@
 using ChallengingUnlocks.Example;
 using RoR2;
+using UnityEngine;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -32,6 +33,15 @@ namespace ChallengingUnlocks.Tests
             LocalUser user = LocalUserManager.AddUser(new UserProfile { fileName = "player" + LocalUserManager.readOnlyLocalUsersList.Count });
             user.currentNetworkUser.master.SpawnBody(bodyName);
             return user;
+        }
+
+        /// <summary>The server begins a stage of the named scene.</summary>
+        internal static void EnterStage(string sceneName)
+        {
+            SceneCatalog.mostRecentSceneDef = new SceneDef { cachedName = sceneName };
+            Stage stage = new GameObject(sceneName).AddComponent<Stage>();
+            stage.sceneDef = SceneCatalog.mostRecentSceneDef;
+            Stage.onServerStageBegin(stage);
         }
 
         internal static bool Has(LocalUser user, string achievementId) =>
