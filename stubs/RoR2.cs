@@ -223,10 +223,17 @@ namespace RoR2
     public class EquipmentSlot : MonoBehaviour
     {
         public CharacterBody characterBody;
+        /// <summary>The equipment's charges left; the host part sets it.</summary>
+        public int stock = 1;
 
-        /// <summary>The Radar Scanner: it fires when the slot has a body to fire from.</summary>
+        /// <summary>The Radar Scanner: it fires when a charge is left, and uses it.</summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public bool FireScanner() => characterBody != null;
+        public bool FireScanner()
+        {
+            if (stock <= 0) return false;
+            stock--;
+            return true;
+        }
 
         /// <summary>Put on an ally's master by Seed of Life: brings its body back after a delay.</summary>
         private class HealAndReviveLock : MonoBehaviour
