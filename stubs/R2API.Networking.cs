@@ -8,7 +8,7 @@ using UnityEngine.Networking;
 
 namespace R2API.Networking
 {
-    public enum NetworkDestination { Clients = 1, Server = 2 }
+    public enum NetworkDestination { Clients = 1 }
 
     public static class NetworkingAPI
     {

@@ -17,7 +17,6 @@ namespace RoR2
     public class RegisterAchievementAttribute : Attribute
     {
         public readonly string identifier, unlockableRewardIdentifier, prerequisiteAchievementIdentifier;
-        public readonly uint lunarCoinReward;
         public readonly Type serverTrackerType;
 
         public RegisterAchievementAttribute(string identifier, string unlockableRewardIdentifier, string prerequisiteAchievementIdentifier, uint lunarCoinReward, Type serverTrackerType)
@@ -25,7 +24,6 @@ namespace RoR2
             this.identifier = identifier;
             this.unlockableRewardIdentifier = unlockableRewardIdentifier;
             this.prerequisiteAchievementIdentifier = prerequisiteAchievementIdentifier;
-            this.lunarCoinReward = lunarCoinReward;
             this.serverTrackerType = serverTrackerType;
         }
     }
@@ -185,12 +183,7 @@ namespace RoR2.Achievements
             if (body != null) OnBodyStart(body);
         }
 
-        public virtual void OnUninstall()
-        {
-            CharacterBody.onBodyStartGlobal -= OnBodyStart;
-            SetServerTracked(false);
-            if (meetsBodyRequirement) { meetsBodyRequirement = false; OnBodyRequirementBroken(); }
-        }
+        public virtual void OnUninstall() => CharacterBody.onBodyStartGlobal -= OnBodyStart;
 
         protected virtual BodyIndex LookUpRequiredBodyIndex() => BodyIndex.None;
         protected virtual void OnBodyRequirementMet() { }

@@ -126,7 +126,7 @@ namespace RoR2
 
     // ---- World ----
 
-    public enum TeamIndex { None = -1, Neutral, Player, Monster }
+    public enum TeamIndex { Neutral, Player, Monster }
     public class TeamComponent { public TeamIndex teamIndex; }
     public class HealthComponent { public bool alive = true; }
     public class MinionOwnership { public CharacterMaster ownerMaster; }
