@@ -85,13 +85,14 @@ namespace ChallengingUnlocks.Tests
             PingerController pinger = Master(rex).gameObject.AddComponent<PingerController>();
             CharacterBody ally = Game.Player("MercBody").currentNetworkUser.master.GetBody();
             ally.teamComponent.teamIndex = TeamIndex.Player;
+            void Ping(CharacterBody target) => pinger.CmdPing(new PingerController.PingInfo { targetGameObject = target.gameObject });
             CharacterBody first = Enemy();
-            pinger.CmdPing(new PingerController.PingInfo { targetGameObject = ally.gameObject });
-            pinger.CmdPing(new PingerController.PingInfo { targetGameObject = first.gameObject });
-            for (int i = 0; i < 28; i++) pinger.CmdPing(new PingerController.PingInfo { targetGameObject = Enemy().gameObject });
-            pinger.CmdPing(new PingerController.PingInfo { targetGameObject = first.gameObject });
+            Ping(ally);
+            Ping(first);
+            for (int i = 0; i < 28; i++) Ping(Enemy());
+            Ping(first);
             Assert.False(Game.Has(rex, "EvrotorNoirRex"));
-            pinger.CmdPing(new PingerController.PingInfo { targetGameObject = Enemy().gameObject });
+            Ping(Enemy());
             Assert.True(Game.Has(rex, "EvrotorNoirRex"));
         }
 
