@@ -183,7 +183,7 @@ namespace ChallengingUnlocks
             if (master != null && networkUser.master != master) return;
             // The grant needs the achievement id mapped to a body and the user playing as that
             // body. Ids missing from NoirBodies never grant through this handler.
-            if (Plugin.NoirBodies.TryGetValue(id, out string body) && Util2.PlaysAs(networkUser, body)) Grant();
+            if (Plugin.NoirBodies.TryGetValue(id, out string body) && Players.PlaysAs(networkUser, body)) Grant();
         }
     }
 
@@ -453,7 +453,7 @@ namespace ChallengingUnlocks
         {
             // Only ids present in VoidRunBodies can grant, and the user must be playing as the
             // mapped body when the run ends.
-            if (achievementDef != null && Plugin.VoidRunBodies.TryGetValue(achievementDef.identifier, out string body) && Util2.PlaysAs(networkUser, body)) Grant();
+            if (achievementDef != null && Plugin.VoidRunBodies.TryGetValue(achievementDef.identifier, out string body) && Players.PlaysAs(networkUser, body)) Grant();
         }
     }
 
@@ -474,7 +474,7 @@ namespace ChallengingUnlocks
         {
             // Every installed Judgement achievement hears the same defeat event, and each one
             // grants only if its user plays the matching body.
-            if (achievementDef != null && Plugin.JudgementBodies.TryGetValue(achievementDef.identifier, out string body) && Util2.PlaysAs(networkUser, body)) Grant();
+            if (achievementDef != null && Plugin.JudgementBodies.TryGetValue(achievementDef.identifier, out string body) && Players.PlaysAs(networkUser, body)) Grant();
         }
     }
 

@@ -51,7 +51,7 @@ namespace ChallengingUnlocks
         internal static void RaiseSeedRevive(CharacterMaster m) { Action<CharacterMaster> e = OnSeedRevive; if (e != null) e(m); }
         internal static event Action OnVoidRunComplete;
         internal static void RaiseVoidRunComplete() { Action e = OnVoidRunComplete; if (e != null) e(); }
-        internal static void RaiseWakePerfect() { foreach (NetworkUser u in NetworkUser.readOnlyInstancesList) if (Util2.PlaysAs(u, "VoidSurvivorBody")) new GrantMessage(u.netId, Ids.MechaFiend).Send(NetworkDestination.Clients); }
+        internal static void RaiseWakePerfect() { foreach (NetworkUser u in NetworkUser.readOnlyInstancesList) if (Players.PlaysAs(u, "VoidSurvivorBody")) new GrantMessage(u.netId, Ids.MechaFiend).Send(NetworkDestination.Clients); }
 
         /// <summary>
         /// The id must match the first argument of the RegisterAchievement attribute, and

@@ -45,11 +45,11 @@ namespace ChallengingUnlocks
             // The revive event fires for every master on the server. Only the master belonging to
             // this achievement's own user counts.
             if (master == null || base.networkUser == null || base.networkUser.master != master) return;
-            if (Util2.PlaysAs(base.networkUser, "FalseSonBody")) Grant();
+            if (Players.PlaysAs(base.networkUser, "FalseSonBody")) Grant();
         }
     }
 
-    internal static class Util2
+    internal static class Players
     {
         internal static bool PlaysAs(NetworkUser user, string bodyName)
         {
