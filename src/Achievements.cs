@@ -442,10 +442,10 @@ namespace ChallengingUnlocks
         }
     }
 
-    [RegisterAchievement("EvrotorShackledAcrid", "Skins.Evrotor.EvrotorShackledAcrid", "BeatArena", 5, typeof(ShackledServer))]
+    [RegisterAchievement("EvrotorShackledAcrid", "Skins.Evrotor.EvrotorShackledAcrid", "BeatArena", 5, typeof(VoidRunServer))]
     public class ShackledAchievement : ServerTrackedAchievement { }
 
-    public class ShackledServer : RoR2.Achievements.BaseServerAchievement
+    public class VoidRunServer : RoR2.Achievements.BaseServerAchievement
     {
         public override void OnInstall() { base.OnInstall(); Plugin.OnVoidRunComplete += Handle; }
         public override void OnUninstall() { Plugin.OnVoidRunComplete -= Handle; base.OnUninstall(); }
@@ -457,7 +457,7 @@ namespace ChallengingUnlocks
         }
     }
 
-    [RegisterAchievement("EvrotorLunarVoidRex", "Skins.Evrotor.EvrotorLunarVoidRex", null, 5, typeof(ShackledServer))]
+    [RegisterAchievement("EvrotorLunarVoidRex", "Skins.Evrotor.EvrotorLunarVoidRex", null, 5, typeof(VoidRunServer))]
     public class LunarVoidRexAchievement : ServerTrackedAchievement { }
 
     public abstract class JudgementAchievement : ServerTrackedAchievement
