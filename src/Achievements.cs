@@ -386,7 +386,7 @@ namespace ChallengingUnlocks
                 {
                     // The file is rewritten only when a new internal name is added, so inspecting
                     // an item already seen does no disk writes.
-                    System.IO.File.WriteAllLines(path, new List<string>(distinct).ToArray());
+                    System.IO.File.WriteAllLines(path, distinct);
                 }
                 // The check runs even when nothing new was added, so progress made in earlier
                 // sessions can grant on any later inspect.
@@ -400,7 +400,7 @@ namespace ChallengingUnlocks
     [HarmonyPatch]
     internal static class InspectPatch
     {
-        private static System.Collections.Generic.IEnumerable<System.Reflection.MethodBase> TargetMethods()
+        private static IEnumerable<System.Reflection.MethodBase> TargetMethods()
         {
             foreach (var m in AccessTools.GetDeclaredMethods(typeof(InspectPanelController)))
             {

@@ -1,5 +1,4 @@
 using RoR2;
-using ChallengingUnlocks;
 
 namespace ChallengingUnlocks
 {

@@ -108,11 +108,11 @@ namespace ChallengingUnlocks
                     rebuild.Invoke(null, null);
                 }
 
-                ChallengingUnlocks.Plugin.Log.LogInfo($"Placed {moved} skin achievement(s) under their character's unlock.");
+                Plugin.Log.LogInfo($"Placed {moved} skin achievement(s) under their character's unlock.");
             }
             catch (Exception e)
             {
-                ChallengingUnlocks.Plugin.Log.LogError(e);
+                Plugin.Log.LogError(e);
             }
         }
     }

@@ -145,14 +145,14 @@ namespace ChallengingUnlocks
             ContentManager.collectContentPackProviders += add => add(new ContentProvider());
             // Skins exist only after the body catalog is built. Doing this in Awake would find no
             // bodies.
-            RoR2.RoR2Application.onLoad += AttachToSkins;
+            RoR2Application.onLoad += AttachToSkins;
 
             Harmony h = new Harmony(Guid);
             h.PatchAll(typeof(Plugin).Assembly);
             // The reviving type is nested and non-public, so it is looked up by name. If it is
             // missing, only the ally revive hook is skipped and the rest of the plugin still
             // works.
-            System.Type t = AccessTools.Inner(typeof(EquipmentSlot), "HealAndReviveLock");
+            Type t = AccessTools.Inner(typeof(EquipmentSlot), "HealAndReviveLock");
             if (t != null)
                 h.Patch(AccessTools.Method(t, "FixedUpdate"), prefix: new HarmonyMethod(typeof(SeedPatches), "LockPrefix"),
                                                               postfix: new HarmonyMethod(typeof(SeedPatches), "LockPostfix"));
