@@ -368,7 +368,7 @@ namespace ChallengingUnlocks
             // Characters that are invalid in file names are replaced so the profile name can form
             // a safe file name.
             foreach (char c in System.IO.Path.GetInvalidFileNameChars()) profile = profile.Replace(c, '_');
-            return System.IO.Path.Combine(BepInEx.Paths.ConfigPath, "evrotor.challengingunlocks.inspected." + profile + ".txt");
+            return System.IO.Path.Combine(BepInEx.Paths.ConfigPath, Plugin.Guid + ".inspected." + profile + ".txt");
         }
 
         private void Handle(PickupIndex p)

@@ -246,7 +246,7 @@ namespace ChallengingUnlocks
     internal class ContentProvider : IContentPackProvider
     {
         private readonly ContentPack pack = new ContentPack();
-        public string identifier { get { return "evrotor.challengingunlocks"; } }
+        public string identifier { get { return Plugin.Guid; } }
         public System.Collections.IEnumerator LoadStaticContentAsync(LoadStaticContentAsyncArgs args)
         {
             // The pack holds a fixed snapshot of Unlockables taken when static content loads.
